@@ -1,0 +1,8 @@
+/// <summary>
+/// Has no members or behaviour.
+/// </summary>
+public class GameManager {
+	
+	public GameManager() {
+	}
+}
