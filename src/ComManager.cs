@@ -76,11 +76,10 @@ public class ComManager : MonoBehaviour
         public string requestBody = string.Empty;
 
         /// <summary>
-        /// A config built without setting retries starts with zero retries left; the first failure
-        /// then drops it below zero and it times out at once.
+        /// A config built without setting retries starts with all 10 retries left.
         /// </summary>
         private int _retries = 10;
-        private int _retriesLeft = 0;
+        private int _retriesLeft = 10;
 
         public RequestConfig()
         {
@@ -309,12 +308,8 @@ public class ComManager : MonoBehaviour
         {
             DebugRequestConfig(p_config, "ComManager.SendRequest: With body: " + p_config.requestBody);
 
-            // Copies the raw UTF-16 chars, two bytes per char: a 10-char body becomes 20 bytes,
-            // without the UTF-8 encoding a JSON server usually expects.
-            byte[] encodedBytes = new byte[p_config.requestBody.Length * 2];
-            System.Buffer.BlockCopy(p_config.requestBody.ToCharArray(), 0, encodedBytes, 0, encodedBytes.Length);
-
-            request.RawData = encodedBytes;
+            // JSON goes out as UTF-8.
+            request.RawData = System.Text.Encoding.UTF8.GetBytes(p_config.requestBody);
         }
 
         p_config.httpRequest = request;

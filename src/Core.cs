@@ -5,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Fabric;
 using Fabric.Crashlytics;
-using UnityEngine.SceneManagement;
 using I2.Loc;
 using Newtonsoft.Json;
 using UTNotifications;

@@ -49,7 +49,7 @@ public class GameInstructionsManager : MonoBehaviour {
 		currentInstructionIndex = instructions.Count;
 	}
 
-	public void PlayInstructions(JArray p_instructionsJson, bool p_isInitState) {
+	public void PlayInstructions(JArray p_instructionsJson, bool p_isInitState = false) {
 		// Reset report params
 		reportingParams.Clear();
 		

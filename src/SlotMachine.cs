@@ -401,7 +401,7 @@ public class SlotMachine : MonoBehaviour
 			yield break;
 		}
 		
-		p_spinConfig.startTimeMilliseconds = Tools.CurrentUnixTimestampSeconds();
+		p_spinConfig.startTimeMilliseconds = Tools.CurrentUnixTimestampMilliseconds();
 		p_spinConfig.free = stateMachine.HasState(State.FREE_SPINS.ToString());
 
 		// Free spins bypass the balance check and the deduction below.

@@ -36,7 +36,7 @@ public class SlotMachineSymbol : MonoBehaviour {
     /// Pooled objects may already carry the component from reel setup. Otherwise it is added here.
     /// Spawning always resets the state to IDLE.
     /// </summary>
-    public static SlotMachineSymbol Spawn(string p_symbolName, string p_bundleName, AssetsManager p_assetsManager, SlotMachine p_slotMachine, SlotMachineReel p_slotMachineReel) {
+    public static SlotMachineSymbol Spawn(string p_symbolName, string p_bundleName, AssetsManager p_assetsManager, SlotMachine p_slotMachine, SlotMachineReel p_slotMachineReel = null) {
         Transform lInstance = p_assetsManager.SpawnPrefab(p_symbolName, p_bundleName);
         SlotMachineSymbol lSlotMachineSymbol = lInstance.GetComponent<SlotMachineSymbol>();
         if (lSlotMachineSymbol == null) {

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace SlotMachineInstructions {
 	public class SuperStackData : InstructionData<SuperStackData> {

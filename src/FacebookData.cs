@@ -1,0 +1,6 @@
+/// <summary>
+/// Facebook data kept by FacebookManager; it holds nothing yet.
+/// </summary>
+public class FacebookData
+{
+}

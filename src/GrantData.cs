@@ -1,0 +1,7 @@
+/// <summary>
+/// What the server grants: coins.
+/// </summary>
+public class GrantData
+{
+	public long coins;
+}

@@ -1,0 +1,15 @@
+// Stand-in for TextMesh Pro (TMPro), written from the game's calls: text components as data holders.
+using UnityEngine;
+
+namespace TMPro
+{
+    public class TMP_Text : MonoBehaviour
+    {
+        public string text = string.Empty;
+        public Color color = new Color(1, 1, 1, 1);
+    }
+
+    public class TextMeshPro : TMP_Text { }
+
+    public class TextMeshProUGUI : TMP_Text { }
+}
