@@ -56,7 +56,8 @@ public class AccountManager
 		sessionId = p_sessionId == null ? string.Empty : p_sessionId;
 		_isLoggedIn = false;
 
-		// Listened before the first reply; the notification action reads it.
+		// Listened before the first reply (the notification action reads the periodic bonus).
+		ComDataManager.main.ListenTo<AccountData>("account");
 		ComDataManager.main.ListenTo<PeriodicBonusData>("periodicBonus");
 	}
 

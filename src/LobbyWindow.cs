@@ -46,6 +46,8 @@ public class LobbyWindow : GenericWindow
 		base.Awake();
 
 		ComDataManager.main.ListenTo<LobbyData>("lobby").dataChangedEvent += OnLobbyDataChanged;
+		// The bundles of the games come with the lobby: their listener must be there first.
+		BundlesManager bundlesManager = BundlesManager.instance;
 	}
 
 	private void OnLobbyDataChanged(LobbyData p_data)

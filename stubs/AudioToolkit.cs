@@ -48,7 +48,6 @@ public class AudioObject : MonoBehaviour
     float fadeLeft, fadeTime, fadeFrom;
 
     public bool IsPlaying() { return !stopped && !paused; }
-    public bool IsPaused() { return !stopped && paused; }
     public void Pause() { paused = true; }
     public void Unpause() { paused = false; }
 

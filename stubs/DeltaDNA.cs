@@ -17,6 +17,11 @@ namespace DeltaDNA
                 return instance;
             }
         }
+
+        protected virtual void Awake()
+        {
+            if (instance == null) instance = this as T;
+        }
     }
 
     public class AndroidNotifications
@@ -51,7 +56,6 @@ namespace DeltaDNA
         public string ClientVersion;
         public bool HasStarted { get; private set; }
         public string SessionID { get; private set; }
-        public string EnvironmentKey, CollectURL, EngageURL;
         public AndroidNotifications AndroidNotifications = new AndroidNotifications();
         public List<KeyValuePair<string, Dictionary<string, object>>> recordedEvents = new List<KeyValuePair<string, Dictionary<string, object>>>();
         public List<Engagement> requestedEngagements = new List<Engagement>();
@@ -69,9 +73,6 @@ namespace DeltaDNA
 
         public void StartSDK(string p_envKey, string p_collectURL, string p_engageURL)
         {
-            EnvironmentKey = p_envKey;
-            CollectURL = p_collectURL;
-            EngageURL = p_engageURL;
             SessionID = Guid.NewGuid().ToString();
             HasStarted = true;
         }

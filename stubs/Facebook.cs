@@ -93,8 +93,7 @@ namespace Facebook.Unity
         {
             Result result = new Result();
             if (!IsLoggedIn) result.Error = "Not logged in";
-            else if (p_query == "/me" || p_query == "me") result.RawResult = Me();
-            else result.RawResult = "{}";
+            else result.RawResult = Me();
             p_callback?.Invoke(result);
         }
     }

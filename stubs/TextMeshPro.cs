@@ -6,7 +6,6 @@ namespace TMPro
     public class TMP_Text : MonoBehaviour
     {
         public string text = string.Empty;
-        public Color color = new Color(1, 1, 1, 1);
     }
 
     public class TextMeshPro : TMP_Text { }

@@ -117,9 +117,10 @@ public static class PlayerPrefs
         get
         {
             if (values != null) return values;
+            string path = FilePath;
             values = new Dictionary<string, object>();
-            if (!File.Exists(FilePath)) return values;
-            foreach (KeyValuePair<string, JToken> pair in JObject.Parse(File.ReadAllText(FilePath)))
+            if (!File.Exists(path)) return values;
+            foreach (KeyValuePair<string, JToken> pair in JObject.Parse(File.ReadAllText(path)))
             {
                 JToken v = pair.Value;
                 values[pair.Key] = v.Type == JTokenType.Integer ? (int)v : v.Type == JTokenType.Float ? (float)v : (object)(string)v;
