@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Linq;
+using DeltaDNA;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+public class EngagementTests
+{
+	const string inactivity = "Client_Configuration_InactivityNotification", bonus = "Client_Configuration_PeriodicBonus", missions = "Client_Configuration_DailyMission";
+
+	static Dictionary<string, object> Answer(object p_parameters)
+	{
+		return new Dictionary<string, object> { { "parameters", p_parameters } };
+	}
+
+	static object Notify(params int[] p_deltas)
+	{
+		return new { action = "notification", notifications = p_deltas.Select(d => new { deltaSeconds = d, title = "T", alert = "A" + d }) };
+	}
+
+	static int[] Scheduled()
+	{
+		return UTNotifications.Manager.Instance.scheduled.Select(n => n.triggerInSeconds).OrderBy(t => t).ToArray();
+	}
+
+	static void Ask(string p_point, int p_scheduled)
+	{
+		DeltaDNAActionsManager.instance.RequestEngagementPointAction(p_point);
+		Play.Until(() => UTNotifications.Manager.Instance.scheduled.Count == p_scheduled, "the notifications of " + p_point);
+		EngineHost.RunFrames(2);
+	}
+
+	[Fact]
+	public void OfferAnswerOpensTheFilledOfferAndStoreAnswerOpensTheStoreOnTheInactivityRepeat()
+	{
+		Play.NewRun();
+		DDNA.Instance.SetEngagementResponse("Client_App_Load_Complete", Answer(new { action = "offer", id = "offer_1" }));
+		PurchaseOfferWindow offer = Object.FindObjectOfType<PurchaseOfferWindow>();
+		Play.Until(() => offer.isOpen, "the offer");
+		IAPProductsData.IAPProduct product = ComDataManager.main.GetDataObject<IAPProductsData>().products["offer_1"];
+		Assert.Equal(Tools.FormatCurrency(product.coinValue, false, false), offer.purchaseButtons[0].coinsValueText.text);
+		Assert.Equal(product.localizedPrice, offer.purchaseButtons[0].priceText.text);
+		Assert.Equal(1, DeltaDNAAdAction.totalAdsShownInSession);
+
+		DDNA.Instance.SetEngagementResponse(inactivity, Answer(new { action = "store" }));
+		int asked = DDNA.Instance.requestedEngagements.Count(e => e.DecisionPoint == inactivity);
+		Play.Until(() => StoreWindow.instance.isOpen, "the store");
+		Assert.Equal(asked + 1, DDNA.Instance.requestedEngagements.Count(e => e.DecisionPoint == inactivity));
+		float start = Time.time;
+		Play.Until(() => DDNA.Instance.requestedEngagements.Count(e => e.DecisionPoint == inactivity) == asked + 2, "the next inactivity request");
+		Assert.InRange(Time.time - start, 59.9f, 60.1f);
+	}
+
+	[Fact]
+	public void NotificationGroupsAreOffsetByReadinessReplacedAndKeptAcrossRuns()
+	{
+		Play.Boot();
+		DDNA.Instance.SetEngagementResponse(bonus, Answer(Notify(10, 20)));
+		DDNA.Instance.SetEngagementResponse(missions, Answer(Notify(5)));
+		Ask(bonus, 2);
+		Ask(missions, 3);
+		Assert.Equal(new[] { 3610, 3620, 86405 }, Scheduled());
+
+		DDNA.Instance.SetEngagementResponse(bonus, Answer(Notify(30)));
+		Ask(bonus, 2);
+		Assert.Equal(new[] { 3630, 86405 }, Scheduled());
+
+		// Nothing to offset from: the old group stays.
+		ComDataManager.main.GetDataObject<PeriodicBonusData>().secondsUntilReady = 0;
+		DDNA.Instance.SetEngagementResponse(bonus, Answer(Notify(40)));
+		Ask(bonus, 2);
+		Assert.Equal(new[] { 3630, 86405 }, Scheduled());
+		int bonusId = UTNotifications.Manager.Instance.scheduled.Single(n => n.triggerInSeconds == 3630).id;
+
+		Play.Boot(p_keepDevice: true);
+		DDNA.Instance.SetEngagementResponse(missions, Answer(Notify(6)));
+		Ask(missions, 1);
+		JObject groups = JObject.Parse(PlayerPrefs.GetString("DeltaDNALocalNotificationAction.notificationGroups"));
+		Assert.Equal(new[] { bonusId }, groups[bonus].ToObject<int[]>());
+		Assert.Equal(new[] { UTNotifications.Manager.Instance.scheduled.Single().id }, groups[missions].ToObject<int[]>());
+	}
+}
