@@ -15,6 +15,7 @@ namespace SlotMachineInstructions {
 		public GameInstructionsManager gameInstructionsManager;
 
 		public string dataJson { get; set; }
+		private Coroutine run;
 
 		public string name {
 			get { return GetType().Name; }
@@ -54,7 +55,7 @@ namespace SlotMachineInstructions {
 		}
 
 		public virtual void RunInstruction(bool p_isInitState) {
-			gameInstructionsManager.StartCoroutine(CoRunInstruction(p_isInitState));
+			run = gameInstructionsManager.StartCoroutine(CoRunInstruction(p_isInitState));
 		}
 
 		public abstract IEnumerator CoRunInstruction(bool p_isInitState);
@@ -63,7 +64,14 @@ namespace SlotMachineInstructions {
 			yield break;
 		}
 
+		/// <summary>
+		/// Ends the run if it still goes on, such as WinningLines' highlight loop.
+		/// </summary>
 		public virtual void ClearInstruction() {
+			if (run != null) {
+				gameInstructionsManager.StopCoroutine(run);
+				run = null;
+			}
 		}
 
 		public void ReuseInstruction() {
