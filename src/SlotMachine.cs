@@ -145,9 +145,9 @@ public class SlotMachine : MonoBehaviour
 	{
 		get
 		{
-			// Derived from the state stack rather than a flag, so it reads true while SPINNING or
+			// Derived from the state stack rather than a flag, so it reads true while AUTO_SPIN or
 			// FREE_SPINS is on the stack.
-			return stateMachine.HasState(State.FREE_SPINS.ToString()) || stateMachine.HasState(State.SPINNING.ToString());
+			return stateMachine.HasState(State.FREE_SPINS.ToString()) || stateMachine.HasState(State.AUTO_SPIN.ToString());
 		}
 	}
 
