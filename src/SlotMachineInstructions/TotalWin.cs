@@ -78,6 +78,13 @@ namespace SlotMachineInstructions {
 		}
 
 		public void ShowTotalWin() {
+			// Runs at most once per instance, since it can be called both from SuperStack and
+			// from this instruction.
+			if (totalWinShown) {
+				return;
+			}
+			totalWinShown = true;
+
 			// Integer division, so the multiplier is rounded down: 250 coins on a 100 bet gives 2,
 			// which is no tier and plays the simple win. A totalBet of zero throws.
 			long lastWinMultiplier = data.coins / slotMachine.lastSpinConfig.totalBet;
@@ -109,13 +116,6 @@ namespace SlotMachineInstructions {
 		}
 
 		public IEnumerator CoSimpleWin(long p_coins) {
-			// Runs at most once per instance, since ShowTotalWin can be called both from
-			// SuperStack and from this instruction.
-			if (totalWinShown) {
-				yield break;
-			}
-			totalWinShown = true;
-
 			if (p_coins <= 0) { yield break; } //Nothing to show, don't go through with the animation
 
 			// The number of coins grows with the fifth root of the win: 100000 coins sprinkles 10.
