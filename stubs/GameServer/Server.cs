@@ -212,7 +212,8 @@ namespace GameServer
 		JObject Spin(Account p_account, Game p_game, JObject p_data)
 		{
 			long bet = (long?)p_data["totalBet"] ?? 0;
-			if (!p_game.bets.Contains(bet))
+			// Any listed bet, or the whole balance (the client's all-in spin).
+			if (!p_game.bets.Contains(bet) && (bet <= 0 || bet != p_account.balance))
 			{
 				return Error("invalidBet");
 			}
