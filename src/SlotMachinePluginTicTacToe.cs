@@ -169,10 +169,10 @@ public class SlotMachinePluginTicTacToe : SlotMachinePluginBase
         {
             SetToO();
         }
-        //Reload all the current symbols in the scene...
+        //Reload all the current symbols in the scene (over a copy, as each swap replaces a list entry)...
         foreach (SlotMachineReel reel in slotMachine.reels)
         {
-            foreach (SlotMachineSymbol symbol in reel.displayReel)
+            foreach (SlotMachineSymbol symbol in reel.displayReel.ToArray())
             {
                 OnSymbolSpawned(reel, symbol);
             }
