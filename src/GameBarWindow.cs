@@ -76,14 +76,6 @@ public class GameBarWindow : GenericWindow
 			}
 
 			_currentBetIndex = value;
-			// The bet is compared before clamping, so an out-of-range index yields 0 here and can
-			// still be stored unclamped when prevBet is also 0.
-			if(currentBet == prevBet)
-			{
-				return;
-			}
-
-			prevBet = currentBet;
 
 			if(_currentBetIndex >= slotMachine.betsData.available.Length - 1)
 			{
@@ -94,6 +86,13 @@ public class GameBarWindow : GenericWindow
 			{
 				_currentBetIndex = 0;
 			}
+
+			if(currentBet == prevBet)
+			{
+				return;
+			}
+
+			prevBet = currentBet;
 			
 			if(slotMachine.betsData.maxBet == slotMachine.betsData.available[_currentBetIndex])
 			{
