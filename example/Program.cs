@@ -32,6 +32,15 @@ public static class Program
 		LobbyWindow.instance.OpenGame(gameId);
 		Run(() => GameBarWindow.instance.isOpen, "open " + gameId);
 		SlotMachine machine = LobbyWindow.instance.slotMachine;
+		Transform pick = machine.transform.FindDeepBreadthFirst("PopupX_Off");
+		if(machine.paused && pick != null)
+		{
+			// TicTacToe waits for the player's pick of X or O.
+			Input.PressMouse(pick.position);
+			EngineHost.Step();
+			Input.ReleaseMouse();
+			Run(() => !machine.paused, "the pick");
+		}
 		GameBarWindow.instance.RaiseBet();
 		Console.WriteLine("Opened " + gameId + ", bet " + GameBarWindow.instance.currentBet);
 

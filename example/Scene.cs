@@ -84,6 +84,8 @@ public static class Scene
 		Add<TopBarWindow>("TopBarWindow");
 		Add<PayTableWindow>("PayTableWindow");
 		GameBarWindow gameBar = Add<GameBarWindow>("GameBarWindow");
+		gameBar.maxBetButtonMaxSprite = new Sprite();
+		gameBar.maxBetButtonNormalSprite = new Sprite();
 		gameBar.winBox = Add<WinBox>("WinBox", gameBar.transform);
 		gameBar.freeSpinButton = Add<FreeSpinButton>("FreeSpinButton", gameBar.transform);
 		gameBar.freeSpinStopButton = Add<FreeSpinButton>("FreeSpinStopButton", gameBar.transform);

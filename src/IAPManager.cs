@@ -14,20 +14,9 @@ public static class IAPManager
 	public static event PurchaseEventHandler purchaseEvent;
 	public static void RaisePurchaseEvent(string p_productId, bool p_success, string p_reason, GrantData p_grantData)
 	{
-		if(purchaseEvent == null)
+		if(purchaseEvent != null)
 		{
-			return;
-		}
-
-		foreach(PurchaseEventHandler handler in purchaseEvent.GetInvocationList())
-		{
-			// A destroyed window no longer hears purchases.
-			if(handler.Target is UnityEngine.Object && (UnityEngine.Object)handler.Target == null)
-			{
-				purchaseEvent -= handler;
-				continue;
-			}
-			handler(p_productId, p_success, p_reason, p_grantData);
+			purchaseEvent(p_productId, p_success, p_reason, p_grantData);
 		}
 	}
 
@@ -65,8 +54,6 @@ public static class IAPManager
 
 	public static void Init()
 	{
-		storeController = null;
-		initializing = false;
 		ComDataManager.main.ListenTo<IAPProductsData>("iapProducts").dataChangedEvent += OnProductsChanged;
 	}
 

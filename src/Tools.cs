@@ -18,16 +18,12 @@ public static class Tools
 
 	public static void Init()
 	{
-		// Removed first, so a second Init does not run the delegates twice per event.
-		LocalizationManager.OnLocalizeEvent -= OnLocalizeEvent;
 		LocalizationManager.OnLocalizeEvent += OnLocalizeEvent;
 	}
 
 	private static void OnLocalizeEvent()
 	{
-		// Delegates of destroyed objects are dropped; the copy lets a delegate add others.
-		safeLocalizeDelegates.RemoveAll(delegate(Action p_delegate) { return p_delegate.Target is UnityEngine.Object && (UnityEngine.Object)p_delegate.Target == null; });
-
+		// The copy lets a delegate add others.
 		foreach(Action safeLocalizeDelegate in safeLocalizeDelegates.ToArray())
 		{
 			try

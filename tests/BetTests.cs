@@ -8,10 +8,7 @@ public class BetTests
 	static GameBarWindow Bar(out SlotMachine p_machine)
 	{
 		p_machine = Play.Open("pirates");
-		GameBarWindow bar = GameBarWindow.instance;
-		bar.maxBetButtonMaxSprite = new Sprite();
-		bar.maxBetButtonNormalSprite = new Sprite();
-		return bar;
+		return GameBarWindow.instance;
 	}
 
 	[Fact]
