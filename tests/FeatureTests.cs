@@ -61,12 +61,10 @@ public class FeatureTests
 		SlotMachineSymbol wild = m.GetSymbolByGridIndex(cell.reel, cell.pos);
 		Vector3 at = wild.transform.position;
 		Assert.Equal("W", wild.symbolName);
+		// No new wild, scatter or bonus lands, so the release comes on the 3rd spin after the wild's.
+		Force("A PA Q", "K PA J", "CH J A", "Q Q A", "K A CH");
 		for(int spin = 2; spin <= 5; spin++)
 		{
-			if(spin == 5)
-			{
-				Force("A PA Q", "K PA J", "CH J A", "Q Q A", "K A CH");
-			}
 			GameBarWindow.instance.Spin();
 			Play.Until(() => m.reels[cell.reel].isSpinning, "the reels");
 			EngineHost.RunFrames(5);

@@ -64,6 +64,7 @@ public static class Play
 		Facebook.Unity.FB.Reset();
 		Application.version = "1.0.0";
 		server.minimumClientVersion = "1.0.0";
+		server.random = new System.Random(1);
 		Application.persistentDataPath = p_keepDevice ? Application.persistentDataPath : Directory.CreateTempSubdirectory("slots-test").FullName;
 		Scene.Build();
 	}

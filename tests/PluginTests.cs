@@ -87,16 +87,16 @@ public class PluginTests
 	public void WheelWritesEachSymbolsPayoutForTheBetAndSquashesSymbolsByDistance()
 	{
 		SlotMachine machine = Play.Open("wheel");
-		AssertPayouts(machine, 100);
-		GameBarWindow.instance.RaiseBet();
-		AssertPayouts(machine, 200);
-		Play.Spin(machine);
-		AssertPayouts(machine, 200);
-
+		EngineHost.RunFrames(30);
 		SlotMachineReel reel = machine.reels[1];
 		float[] scales = reel.displayReel.Select(s => s.transform.localScale.y).ToArray();
 		Assert.Equal(1f, scales[3]);
 		Assert.True(scales[0] < scales[1] && scales[1] < scales[2] && scales[2] < 1 && scales[6] < scales[5] && scales[5] < scales[4] && scales[4] < 1);
 		Assert.All(reel.displayReel, s => Assert.Equal(1 - reel.wheelRatio * Mathf.Abs(reel.transform.InverseTransformPoint(s.transform.position).y), s.transform.localScale.y, 3));
+		AssertPayouts(machine, 100);
+		GameBarWindow.instance.RaiseBet();
+		AssertPayouts(machine, 200);
+		Play.Spin(machine);
+		AssertPayouts(machine, 200);
 	}
 }

@@ -40,7 +40,8 @@ namespace GameServer
 
 		readonly string dataPath = Path.Combine(AppContext.BaseDirectory, "GameServerData");
 		readonly object gate = new object();
-		readonly Random random = new Random();
+		// A test may seed it, so its spins come out the same each run.
+		public Random random = new Random();
 		readonly List<Game> games = new List<Game>();
 		readonly Dictionary<string, Tuple<Account, long>> claims = new Dictionary<string, Tuple<Account, long>>();
 		JArray products;
