@@ -100,27 +100,13 @@ namespace SlotMachineInstructions {
 		}
 
 		/// <summary>
-		/// Reels are the objects under the machine named "Reel" and their index ("Reel0", "Reel1"...),
-		/// searched breadth first.
+		/// Reels are the objects under the machine named "Reel0", "Reel1"..., found breadth first up
+		/// to the first missing index.
 		/// </summary>
 		private void InitReels() {
 			if (slotMachine.reels.Count == 0 && slotMachine.machineGameObject != null) {
-				SortedDictionary<int, Transform> reelTransforms = new SortedDictionary<int, Transform>();
-				Queue<Transform> queue = new Queue<Transform>();
-				queue.Enqueue(slotMachine.machineGameObject.transform);
-				while (queue.Count > 0) {
-					Transform current = queue.Dequeue();
-					int index;
-					if (current.name.StartsWith("Reel") && int.TryParse(current.name.Substring(4), out index)) {
-						reelTransforms[index] = current;
-						continue;
-					}
-					for (int i = 0; i < current.childCount; i++) {
-						queue.Enqueue(current.GetChild(i));
-					}
-				}
-
-				foreach (Transform reelTransform in reelTransforms.Values) {
+				Transform reelTransform;
+				while ((reelTransform = slotMachine.machineGameObject.transform.FindDeepBreadthFirst("Reel" + slotMachine.reels.Count)) != null) {
 					SlotMachineReel reel = reelTransform.GetComponent<SlotMachineReel>();
 					if (reel == null) {
 						reel = reelTransform.gameObject.AddComponent<SlotMachineReel>();
