@@ -71,18 +71,12 @@ public class SlotMachinePluginBlackJack : SlotMachinePluginBase
                     num2 += cardConversionTable[symbolByGridIndex.symbolName];
                 }
             }
-            // Each ace counts 11 while the total stays at or under 21, otherwise 1; for example 9
-            // plus two aces gives 9+11=20, then 21.
-            for (int i = 0; i < num; i++)
+            // Each ace counts 1, and one of them 11 where the total stays at or under 21; for
+            // example 9 plus two aces gives 9+11+1=21, 10 plus two aces gives 12.
+            num2 += num;
+            if (num > 0 && num2 + 10 <= 21)
             {
-                if (num2 + 11 <= 21)
-                {
-                    num2 += 11;
-                }
-                else
-                {
-                    num2++;
-                }
+                num2 += 10;
             }
             cardsScoreText.text = num2.ToString();
         }

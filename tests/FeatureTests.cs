@@ -55,7 +55,10 @@ public class FeatureTests
 	{
 		SlotMachine m = Play.Open("pirates");
 		GlobalFlags.instance.useSpinForces = GlobalFlags.instance.spinForceWilds = true;
-		Play.Spin(m);
+		bool landed = false;
+		m.instructionsManager.instructionCompleteEvent += (g, i) => landed |= i is ReelStops;
+		GameBarWindow.instance.Spin();
+		Play.Until(() => landed, "the wild");
 		GlobalFlags.instance.spinForceWilds = false;
 		SymbolCoord cell = m.instructionsManager.GetInstructionOfType<StickyWilds>().data.coordinates[0].coord;
 		SlotMachineSymbol wild = m.GetSymbolByGridIndex(cell.reel, cell.pos);
@@ -63,8 +66,11 @@ public class FeatureTests
 		Assert.Equal("W", wild.symbolName);
 		// No new wild, scatter or bonus lands, so the release comes on the 3rd spin after the wild's.
 		Force("A PA Q", "K PA J", "CH J A", "Q Q A", "K A CH");
+		string[][] stops = GlobalFlags.instance.forceServerReelWindow.Select(r => r.reel.ToArray()).ToArray();
 		for(int spin = 2; spin <= 5; spin++)
 		{
+			// Spin 2 is pressed during the 2 s pause that shows the new wild.
+			EngineHost.RunFrames(10);
 			GameBarWindow.instance.Spin();
 			Play.Until(() => m.reels[cell.reel].isSpinning, "the reels");
 			EngineHost.RunFrames(5);
@@ -72,7 +78,9 @@ public class FeatureTests
 			Assert.Equal(spin <= 4, wild.transform.parent == m.machineGameObject.transform);
 			Assert.Equal(spin <= 4, wild.transform.position.y == at.y);
 			Play.Until(() => m.stateMachine.currentState.name == "IDLE", "the spin");
-			Assert.Equal(spin <= 4, m.GetSymbolByGridIndex(cell.reel, cell.pos) == wild);
+			Assert.Equal(spin <= 4, m.GetSymbolByGridIndex(cell.reel, cell.pos) == wild && wild.gameObject.activeSelf);
+			stops[cell.reel][cell.pos] = spin <= 4 ? "W" : GlobalFlags.instance.forceServerReelWindow[cell.reel].reel[cell.pos];
+			Assert.Equal(stops, Play.Window(m));
 		}
 	}
 

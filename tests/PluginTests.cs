@@ -36,7 +36,7 @@ public class PluginTests
 	{
 		SlotMachine machine = Play.Open("blackjack");
 		Assert.Equal("|A A C2 C2 C2=18", SpinOn(machine, 17, 15, 8, 15, 10));
-		Assert.Equal("|J J C2 C2 A=25", SpinOn(machine, 0, 2, 8, 15, 4));
+		Assert.Equal("|C2 A A C3 C5=12", SpinOn(machine, 8, 15, 1, 0, 1));
 	}
 
 	static IEnumerable<SlotMachineSymbol> Swapped(SlotMachine p_machine, string p_stripSymbol)

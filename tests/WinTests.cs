@@ -53,6 +53,23 @@ public class WinTests
 	}
 
 	[Fact]
+	public void ASmallWinRunsTheSimpleWinThenTheTopBarShowsTheBalanceOfTheReply()
+	{
+		SlotMachine m = Play.Open("pirates");
+		AccountData account = AccountManager.main.accountData;
+		long before = account.balance;
+		// The middle row's J x3 pays 2x the bet: no tier.
+		GlobalFlags.instance.useSpinForces = true;
+		GlobalFlags.instance.forceServerReelWindow = new[] { "A J Q", "K J J", "CH J A", "Q Q A", "K A CH" }.Select(r => new GlobalFlags.Reel { reel = r.Split(' ').ToList() }).ToList();
+		Play.Spin(m);
+		long coins = m.instructionsManager.GetInstructionOfType<TotalWin>().data.coins;
+		Assert.Equal(Tools.FormatCurrency(coins, true, false), WinBox.instance.outcomeValueText.text);
+		Assert.False(SpecialWinWindow.instance.isOpen);
+		Play.Until(() => !account.lockDataChangedEvent, "the simple win's end");
+		Assert.Equal(Tools.FormatCurrency(before - m.lastSpinConfig.totalBet + coins), TopBarWindow.instance.balanceText.text);
+	}
+
+	[Fact]
 	public void TheWinMultiplierPicksTheTierAndBelowThreeTheSimpleWin()
 	{
 		SlotMachine m = Play.Open("pirates");

@@ -24,10 +24,10 @@ namespace SlotMachineInstructions {
 			bool hasNewSymbols = false;
 
 			// Puts each kept sticky back into its cell after the reels have spun, despawning
-			// whatever symbol the spin left there.
+			// whatever symbol the spin left there (none when the sticky is still in its cell).
 			foreach (StickySymbol stickySymbol in stickySymbols) {
 				SlotMachineSymbol newSymbol = slotMachine.reels[stickySymbol.position.coord.reel].ReplaceSymbolInGridIndex(stickySymbol.position.coord.pos, stickySymbol.symbol);
-				newSymbol.assetsManager.Despawn(newSymbol.gameObject);
+				if (newSymbol != stickySymbol.symbol) { newSymbol.assetsManager.Despawn(newSymbol.gameObject); }
 			}
 
 			foreach (StickyWildsData.SymbolPosition coordToSemaphore in data.coordinates) {
@@ -100,10 +100,9 @@ namespace SlotMachineInstructions {
 		}
 
 		public override IEnumerator SkipInstruction() {
-			// Skipping runs the init path so stickies are placed without the pause, then clears as
-			// after a normal run.
+			// Skipping runs the init path so stickies are placed without the pause; the machine's
+			// clear at the next spin lifts them as after a normal run.
 			yield return CoRunInstruction(true);
-			ClearInstruction();
 			yield return 0;
 		}
 	}

@@ -148,6 +148,7 @@ namespace SlotMachineInstructions {
 			yield return new WaitForSeconds(animationTime / 2f + 0.5f);
 
 			GameObject.Destroy(textCopy.gameObject);
+			AccountManager.main.accountData.lockDataChangedEvent = false;
 		}
 	}
 }
