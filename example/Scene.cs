@@ -108,7 +108,7 @@ public static class Scene
 		store.storeItemPrefab = Template("StoreItem");
 		StoreWindowItem storeItem = store.storeItemPrefab.AddComponent<StoreWindowItem>();
 		built.Add(storeItem);
-		storeItem.coinsIcons = new List<Sprite> { new Sprite(), new Sprite(), new Sprite() };
+		storeItem.coinsIcons = new List<Sprite> { new Sprite(), new Sprite(), new Sprite(), new Sprite() };
 
 		DailyMissionsWindow missions = Add<DailyMissionsWindow>("DailyMissionsWindow");
 		missions.missionProgressPrefab = Template("MissionProgress");

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Progress bar whose fill image tweens to each new value over tweenTime.
+/// Progress bar whose fill image starts at the progress and tweens to each new value over tweenTime.
 /// </summary>
 public class GenericProgressBar : MonoBehaviour
 {
@@ -16,6 +16,14 @@ public class GenericProgressBar : MonoBehaviour
 		get
 		{
 			return _progress;
+		}
+	}
+
+	public void Awake()
+	{
+		if(fill != null)
+		{
+			fill.fillAmount = _progress;
 		}
 	}
 

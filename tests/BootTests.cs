@@ -9,7 +9,12 @@ public class BootTests
 	{
 		Play.NewRun();
 		AppLoadingWindow loading = AppLoadingWindow.instance;
-		Play.Until(() => loading.numActions > 0 && loading.currentStepId >= loading.numActions, "the loading steps");
+		// The bar's fill starts at its progress and only rises.
+		UnityEngine.UI.Image fill = loading.progressBar.fill;
+		float last = 0f;
+		bool rising = fill.fillAmount == 0f;
+		Play.Until(() => { rising &= fill.fillAmount >= last; last = fill.fillAmount; return loading.numActions > 0 && loading.currentStepId >= loading.numActions; }, "the loading steps");
+		Assert.True(rising);
 
 		Assert.Equal(8, loading.numActions);
 		Assert.Equal(1f, loading.progressBar.progress);

@@ -14,17 +14,17 @@ public class MissionsTests
 	public void MissionsListProgressRelocaliseAndCollectingCreditsClaimsAndReports()
 	{
 		long[] max = Play.server.missionMax;
-		Play.server.missionMax = new long[] { 1, 1, 100 };
+		Play.server.missionMax = new long[] { 1, 100, 100 };
 		try
 		{
 			Play.Open("blackjack");
 			DailyMissionsWindow window = Object.FindObjectOfType<DailyMissionsWindow>();
 			window.Open("TopBarWindow_MissionsButton");
-			Assert.Equal(new[] { "Spin 1 times 0/1", "Win 1 coins 0/1", "Bet 100 coins 0/100" }, Rows(window));
+			Assert.Equal(new[] { "Spin 1 times 0/1", "Win 100 coins 0/100", "Bet 100 coins 0/100" }, Rows(window));
 			Assert.Equal("Complete all 3 missions", window.completeTasksText.text);
 			Assert.Same(window.progressImages[0], window.progressImage.sprite);
 			I2.Loc.LocalizationManager.CurrentLanguage = "Spanish";
-			Assert.Equal(new[] { "Gira 1 veces 0/1", "Gana 1 monedas 0/1", "Apuesta 100 monedas 0/100" }, Rows(window));
+			Assert.Equal(new[] { "Gira 1 veces 0/1", "Gana 100 monedas 0/100", "Apuesta 100 monedas 0/100" }, Rows(window));
 			Assert.Equal("Gana 10,000 monedas", window.coinsText.text);
 			window.Close();
 
@@ -32,7 +32,7 @@ public class MissionsTests
 			GameBarWindow.instance.Spin();
 			DailyMissionsCompleteWindow complete = DailyMissionsCompleteWindow.instance;
 			Play.Until(() => complete.isOpen, "the missions complete window");
-			Assert.Equal(new[] { "Gira 1 veces 1/1", "Gana 1 monedas 1/1", "Apuesta 100 monedas 100/100" }, Rows(window));
+			Assert.Equal(new[] { "Gira 1 veces 1/1", "Gana 100 monedas 100/100", "Apuesta 100 monedas 100/100" }, Rows(window));
 			Assert.Same(window.progressImages[3], window.progressImage.sprite);
 			Assert.Equal("¡Misiones completadas! Recoge 10000 monedas.", complete.bonusText.text);
 			long balance = AccountManager.main.accountData.balance;

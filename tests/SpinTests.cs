@@ -149,16 +149,18 @@ public class SpinTests
 		GlobalFlags flags = GlobalFlags.instance;
 		flags.forceDebug = flags.useSpinForces = true;
 		flags.forceServerReelStops = new List<int> { 0, 5, 10, 15, 19 };
-		LobbyWindow.instance.OpenGame("blackjack");
-		Play.Until(() => GameBarWindow.instance.isOpen, "the game");
-		SlotMachine machine = LobbyWindow.instance.slotMachine;
 		List<string> lines = new List<string>();
 		System.Action<string, string, LogType> log = (text, trace, type) => { if(text.StartsWith("DebugSymbols: Reel")) lines.Add(text); };
+		SlotMachine machine;
 
 		Application.logMessageReceived += log;
 		try
 		{
+			LobbyWindow.instance.OpenGame("blackjack");
+			Play.Until(() => GameBarWindow.instance.isOpen, "the game");
+			machine = LobbyWindow.instance.slotMachine;
 			Play.Spin(machine);
+			flags.forceServerReelStops = new List<int> { 1, 6, 11, 16, 18 };
 			Play.Spin(machine);
 		}
 		finally
@@ -166,8 +168,10 @@ public class SpinTests
 			Application.logMessageReceived -= log;
 		}
 
-		Assert.Equal(2 * machine.reels.Count, lines.Count);
-		Assert.Equal(new[] { 0, 5, 10, 15, 19 }, ServerAccount().plays["blackjack"].stops);
+		// The first playback and each spin log the symbols they leave in view.
+		Assert.Equal(3 * machine.reels.Count, lines.Count);
+		Assert.Equal(machine.reels.Select((r, i) => "DebugSymbols: Reel" + i + ":" + string.Concat(Enumerable.Range(0, r.numSymbols).Select(p => " " + r.GetSymbolByGridIndex(p).symbolName + "[" + r.GetSymbolByGridIndex(p).reelIndex + "]"))), lines.Skip(2 * machine.reels.Count));
+		Assert.Equal(new[] { 1, 6, 11, 16, 18 }, ServerAccount().plays["blackjack"].stops);
 		Assert.Equal(ServerWindow(machine), Play.Window(machine));
 	}
 }

@@ -29,7 +29,7 @@ public class StoreTests
 		Assert.Equal(new[] { "30000", "$250", "25000", "20%" }, new[] { item.totalValueText.text, item.priceText.text, item.baseCoinsText.text, item.percentageText.text });
 		Assert.Equal(new[] { false, true, false, false }, items.Select(i => i.mostPopularGameObject.activeSelf));
 		Assert.Equal(new[] { false, false, false, true }, items.Select(i => i.bestValueGameObject.activeSelf));
-		Assert.Same(item.coinsIcons[1], item.iconImage.sprite);
+		Assert.All(items, i => Assert.Same(i.coinsIcons[items.IndexOf(i)], i.iconImage.sprite));
 
 		item.MakePurchase();
 		Play.Until(() => LoaderManager.instance.loadersCount == 0, "the failed purchase");

@@ -63,6 +63,7 @@ public class WinTests
 		GlobalFlags.instance.forceServerReelWindow = new[] { "A J Q", "K J J", "CH J A", "Q Q A", "K A CH" }.Select(r => new GlobalFlags.Reel { reel = r.Split(' ').ToList() }).ToList();
 		Play.Spin(m);
 		long coins = m.instructionsManager.GetInstructionOfType<TotalWin>().data.coins;
+		Assert.Equal(m.transform.FindDeepBreadthFirst("J_3").GetComponent<TextFx.TextFxTextMeshPro>().text, Tools.FormatCurrency(coins));
 		Assert.Equal(Tools.FormatCurrency(coins, true, false), WinBox.instance.outcomeValueText.text);
 		Assert.False(SpecialWinWindow.instance.isOpen);
 		Play.Until(() => !account.lockDataChangedEvent, "the simple win's end");

@@ -258,7 +258,7 @@ namespace GameServer
 
 		/// <summary>
 		/// Line wins: the same symbol from reel 0 on at least 3 reels, wild W standing in for any
-		/// paying symbol; coins = paytable[count] * bet / numLines, rounded.
+		/// paying symbol; coins = paytable[count] * bet, rounded half up as the pay table shows it.
 		/// </summary>
 		public long Evaluate(string[][] p_window, long p_bet, out JArray p_paths)
 		{
@@ -275,7 +275,7 @@ namespace GameServer
 					double pay;
 					if (paytables.ContainsKey(symbol) && paytables[symbol].TryGetValue(count, out pay))
 					{
-						long coins = (long)Math.Round(pay * p_bet / numLines, MidpointRounding.AwayFromZero);
+						long coins = (long)Math.Round(pay * p_bet, MidpointRounding.AwayFromZero);
 						if (coins > best) { best = coins; bestCount = count; bestSymbol = symbol; }
 					}
 				}

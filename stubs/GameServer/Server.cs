@@ -34,8 +34,8 @@ namespace GameServer
 
 		/// <summary>Requests whose X-API-Version is below this get status 405.</summary>
 		public string minimumClientVersion = "1.0.0";
-		/// <summary>Targets of the SPIN (spins), WIN (winning spins) and BET (total bet) missions.</summary>
-		public long[] missionMax = { 10, 3, 1000 };
+		/// <summary>Targets of the SPIN (spins), WIN (coins won) and BET (total bet) missions.</summary>
+		public long[] missionMax = { 10, 1000, 1000 };
 		public readonly List<Account> accounts = new List<Account>();
 
 		readonly string dataPath = Path.Combine(AppContext.BaseDirectory, "GameServerData");
@@ -239,7 +239,7 @@ namespace GameServer
 				claims[result.claimToken] = Tuple.Create(p_account, result.bonusCoins);
 			}
 			JObject reply = new JObject { { "instructions", result.instructions }, { "account", AccountJson(p_account) } };
-			bool changed = Progress(p_account, 0, 1) | Progress(p_account, 1, result.coins > 0 ? 1 : 0) | Progress(p_account, 2, free ? 0 : bet);
+			bool changed = Progress(p_account, 0, 1) | Progress(p_account, 1, result.coins) | Progress(p_account, 2, free ? 0 : bet);
 			if (changed)
 			{
 				result.instructions.Add(new JObject { { "type", "DailyMissions" }, { "dailyMissions", MissionsJson(p_account) } });
