@@ -29,6 +29,9 @@ public class DeltaDNALocalNotificationAction : DeltaDNAAction {
 	public void Awake() {
 		DeltaDNAActionsManager.instance.supportedActions.Add("notification", this);
 		StartCoroutine(NotificationPolling());
+		// The bonus and mission groups are asked each time the server sends their readiness.
+		ComManager.main.RegisterObjectListener("periodicBonus", delegate { DeltaDNAActionsManager.instance.RequestEngagementPointAction("Client_Configuration_PeriodicBonus"); });
+		ComManager.main.RegisterObjectListener("dailyMissions", delegate { DeltaDNAActionsManager.instance.RequestEngagementPointAction("Client_Configuration_DailyMission"); });
 	}
 	
 	public IEnumerator NotificationPolling() {

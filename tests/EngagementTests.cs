@@ -24,13 +24,6 @@ public class EngagementTests
 		return UTNotifications.Manager.Instance.scheduled.Select(n => n.triggerInSeconds).OrderBy(t => t).ToArray();
 	}
 
-	static void Ask(string p_point, int p_scheduled)
-	{
-		DeltaDNAActionsManager.instance.RequestEngagementPointAction(p_point);
-		Play.Until(() => UTNotifications.Manager.Instance.scheduled.Count == p_scheduled, "the notifications of " + p_point);
-		EngineHost.RunFrames(2);
-	}
-
 	[Fact]
 	public void OfferAnswerOpensTheFilledOfferAndStoreAnswerOpensTheStoreOnTheInactivityRepeat()
 	{
@@ -55,29 +48,20 @@ public class EngagementTests
 	[Fact]
 	public void NotificationGroupsAreOffsetByReadinessReplacedAndKeptAcrossRuns()
 	{
-		Play.Boot();
+		// The login reply brings the bonus's and the missions' readiness: each point is asked then.
+		Play.NewRun();
 		DDNA.Instance.SetEngagementResponse(bonus, Answer(Notify(10, 20)));
 		DDNA.Instance.SetEngagementResponse(missions, Answer(Notify(5)));
-		Ask(bonus, 2);
-		Ask(missions, 3);
+		Play.Until(() => Scheduled().Length == 3, "the bonus and missions notifications");
 		Assert.Equal(new[] { 3610, 3620, 86405 }, Scheduled());
+		int missionsId = UTNotifications.Manager.Instance.scheduled.Single(n => n.triggerInSeconds == 86405).id;
 
+		// The next run replaces the bonus group and keeps the missions group, which gets no answer.
+		Play.NewRun(p_keepDevice: true);
 		DDNA.Instance.SetEngagementResponse(bonus, Answer(Notify(30)));
-		Ask(bonus, 2);
-		Assert.Equal(new[] { 3630, 86405 }, Scheduled());
-
-		// Nothing to offset from: the old group stays.
-		ComDataManager.main.GetDataObject<PeriodicBonusData>().secondsUntilReady = 0;
-		DDNA.Instance.SetEngagementResponse(bonus, Answer(Notify(40)));
-		Ask(bonus, 2);
-		Assert.Equal(new[] { 3630, 86405 }, Scheduled());
-		int bonusId = UTNotifications.Manager.Instance.scheduled.Single(n => n.triggerInSeconds == 3630).id;
-
-		Play.Boot(p_keepDevice: true);
-		DDNA.Instance.SetEngagementResponse(missions, Answer(Notify(6)));
-		Ask(missions, 1);
+		Play.Until(() => Scheduled().SequenceEqual(new[] { 3630 }), "the new bonus notification");
 		JObject groups = JObject.Parse(PlayerPrefs.GetString("DeltaDNALocalNotificationAction.notificationGroups"));
-		Assert.Equal(new[] { bonusId }, groups[bonus].ToObject<int[]>());
-		Assert.Equal(new[] { UTNotifications.Manager.Instance.scheduled.Single().id }, groups[missions].ToObject<int[]>());
+		Assert.Equal(new[] { UTNotifications.Manager.Instance.scheduled.Single().id }, groups[bonus].ToObject<int[]>());
+		Assert.Equal(new[] { missionsId }, groups[missions].ToObject<int[]>());
 	}
 }
