@@ -78,7 +78,7 @@ public class PurchaseOfferWindow : GenericWindow
         // pending does not send a duplicate.
         currentLanguageCode = p_language;
 
-        string hostName = "s3-us-west-2.amazonaws.com";
+        string hostName = ComManager.main.serverData.bannerHost;
 
         UriBuilder uriBuilder = new UriBuilder();
         uriBuilder.Host = hostName;
@@ -86,7 +86,7 @@ public class PurchaseOfferWindow : GenericWindow
         // ".../V2/de/X.png".
         uriBuilder.Path = "/imgs.example/campaigns/V2/" + p_language + "/" + name + ".png";
         uriBuilder.Scheme = "http";
-        uriBuilder.Port = 80;
+        uriBuilder.Port = ComManager.main.serverData.bannerPort;
 
         Uri uri = uriBuilder.Uri;
 

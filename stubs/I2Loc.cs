@@ -78,6 +78,8 @@ namespace I2.Loc
             string saved = PlayerPrefs.GetString(prefsKey, string.Empty);
             currentLanguage = source.GetLanguageIndex(saved, false) >= 0 ? saved
                 : source.GetLanguageIndex("English", false) >= 0 ? "English" : source.mLanguages[0].Name;
+            // The start language is told once, from the frame loop, so listeners added at start hear it too.
+            EngineHost.Post(() => OnLocalizeEvent?.Invoke());
         }
 
         public static string CurrentLanguage

@@ -25,7 +25,7 @@ public class EngagementTests
 	}
 
 	[Fact]
-	public void OfferAnswerOpensTheFilledOfferAndStoreAnswerOpensTheStoreOnTheInactivityRepeat()
+	public void OfferAnswerOpensTheFilledOfferAndStoreAnswerOpensTheStoreOnTheInactivityRepeatAndTheBannerFallsBackToEnglish()
 	{
 		Play.NewRun();
 		DDNA.Instance.SetEngagementResponse("Client_App_Load_Complete", Answer(new { action = "offer", id = "offer_1" }));
@@ -43,6 +43,13 @@ public class EngagementTests
 		float start = Time.time;
 		Play.Until(() => DDNA.Instance.requestedEngagements.Count(e => e.DecisionPoint == inactivity) == asked + 2, "the next inactivity request");
 		Assert.InRange(Time.time - start, 59.9f, 60.1f);
+
+		// The banner of the start language came, and the device language was told; there is no Spanish banner.
+		Assert.NotNull(offer.backgroundImage.sprite);
+		Assert.Contains(DDNA.Instance.recordedEvents, e => e.Key == "clientDevice" && (string)e.Value["userLanguage"] == "en");
+		Sprite english = offer.backgroundImage.sprite;
+		I2.Loc.LocalizationManager.CurrentLanguage = "Spanish";
+		Play.Until(() => offer.backgroundImage.sprite != english, "the English banner in place of the Spanish one");
 	}
 
 	[Fact]

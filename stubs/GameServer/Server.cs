@@ -1,4 +1,4 @@
-// Game server stand-in, not the real server: HTTP on loopback, accounts in memory, lobby, bundles, games, store and claims.
+// Game server stand-in, not the real server: HTTP on loopback, accounts in memory, lobby, bundles, offer banners, games, store and claims.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,6 +108,15 @@ namespace GameServer
 				string file = Path.Combine(dataPath, "bundles", Path.GetFileName(path));
 				if (!File.Exists(file)) { Send(p_context, 404, Error("notFound")); return; }
 				Send(p_context, 200, File.ReadAllBytes(file));
+				return;
+			}
+			if (path.StartsWith("imgs.example/campaigns/V2/"))
+			{
+				// Offer banners: one blank placeholder per language held, whatever the offer.
+				string[] parts = path.Split('/');
+				string banner = Path.Combine(dataPath, "banners", Path.GetFileName(parts[3]) + ".png");
+				if (parts.Length != 5 || !File.Exists(banner)) { Send(p_context, 404, Error("notFound")); return; }
+				Send(p_context, 200, File.ReadAllBytes(banner));
 				return;
 			}
 			byte[] bytes;
