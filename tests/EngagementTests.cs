@@ -70,5 +70,10 @@ public class EngagementTests
 		JObject groups = JObject.Parse(PlayerPrefs.GetString("DeltaDNALocalNotificationAction.notificationGroups"));
 		Assert.Equal(new[] { UTNotifications.Manager.Instance.scheduled.Single().id }, groups[bonus].ToObject<int[]>());
 		Assert.Equal(new[] { missionsId }, groups[missions].ToObject<int[]>());
+
+		// Nothing to offset from: the old group stays.
+		ComDataManager.main.GetDataObject<PeriodicBonusData>().secondsUntilReady = 0;
+		Object.FindObjectOfType<DeltaDNALocalNotificationAction>().HandleResponse(bonus, JObject.FromObject(Notify(40)));
+		Assert.Equal(new[] { 3630 }, Scheduled());
 	}
 }
