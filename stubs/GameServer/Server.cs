@@ -105,18 +105,15 @@ namespace GameServer
 			}
 			if (path.StartsWith("bundles/"))
 			{
-				string file = Path.Combine(dataPath, "bundles", Path.GetFileName(path));
-				if (!File.Exists(file)) { Send(p_context, 404, Error("notFound")); return; }
-				Send(p_context, 200, File.ReadAllBytes(file));
+				SendFile(p_context, Path.Combine(dataPath, "bundles", Path.GetFileName(path)));
 				return;
 			}
 			if (path.StartsWith("imgs.example/campaigns/V2/"))
 			{
 				// Offer banners: one blank placeholder per language held, whatever the offer.
 				string[] parts = path.Split('/');
-				string banner = Path.Combine(dataPath, "banners", Path.GetFileName(parts[3]) + ".png");
-				if (parts.Length != 5 || !File.Exists(banner)) { Send(p_context, 404, Error("notFound")); return; }
-				Send(p_context, 200, File.ReadAllBytes(banner));
+				if (parts.Length != 5) { Send(p_context, 404, Error("notFound")); return; }
+				SendFile(p_context, Path.Combine(dataPath, "banners", Path.GetFileName(parts[3]) + ".png"));
 				return;
 			}
 			byte[] bytes;
@@ -327,6 +324,13 @@ namespace GameServer
 		static JObject Error(string p_code)
 		{
 			return new JObject { { "error", Code(p_code) } };
+		}
+
+		/// <summary>A data file as it is, or 404 when there is none.</summary>
+		static void SendFile(HttpListenerContext p_context, string p_file)
+		{
+			if (!File.Exists(p_file)) { Send(p_context, 404, Error("notFound")); return; }
+			Send(p_context, 200, File.ReadAllBytes(p_file));
 		}
 
 		static void Send(HttpListenerContext p_context, int p_status, JObject p_reply)
