@@ -5,12 +5,6 @@ using Xunit;
 
 public class FeatureTests
 {
-	static void Force(params string[] p_reels)
-	{
-		GlobalFlags.instance.useSpinForces = true;
-		GlobalFlags.instance.forceServerReelWindow = p_reels.Select(r => new GlobalFlags.Reel { reel = r.Split(' ').ToList() }).ToList();
-	}
-
 	static string States(SlotMachine p_machine, int p_pos)
 	{
 		return string.Concat(p_machine.reels.Select(r => r.GetSymbolByGridIndex(p_pos).state.currentState.name[0]));
@@ -21,7 +15,7 @@ public class FeatureTests
 	{
 		SlotMachine m = Play.Open("pirates");
 		// Top row K x3 and bottom row A x3 win; nothing else does.
-		Force("K PA A", "K SH A", "K B A", "J CH SH", "Q K Q");
+		Play.Force("K PA A", "K SH A", "K B A", "J CH SH", "Q K Q");
 		Play.Spin(m);
 		Assert.Equal("WWWII", States(m, 0));
 		Assert.Equal("IIIII", States(m, 2));
@@ -31,13 +25,13 @@ public class FeatureTests
 		EngineHost.RunFrames(90);
 		Assert.Equal("WWWII", States(m, 0));
 
-		Force("A PA Q", "K PA J", "CH J A", "Q Q A", "K A CH");
+		Play.Force("A PA Q", "K PA J", "CH J A", "Q Q A", "K A CH");
 		Play.Spin(m);
 		EngineHost.RunFrames(200);
 		Assert.All(Enumerable.Range(0, 3), p => Assert.Equal("IIIII", States(m, p)));
 
 		// In auto spin TotalWin's highlight of every winning symbol stays: the lines don't cycle.
-		Force("K PA A", "K SH A", "K B A", "J CH SH", "Q K Q");
+		Play.Force("K PA A", "K SH A", "K B A", "J CH SH", "Q K Q");
 		bool lines = false;
 		m.instructionsManager.instructionCompleteEvent += (g, i) => lines |= i is WinningLines;
 		GameBarWindow.instance.OnSpinButtonDown();
@@ -65,7 +59,7 @@ public class FeatureTests
 		Vector3 at = wild.transform.position;
 		Assert.Equal("W", wild.symbolName);
 		// No new wild, scatter or bonus lands, so the release comes on the 3rd spin after the wild's.
-		Force("A PA Q", "K PA J", "CH J A", "Q Q A", "K A CH");
+		Play.Force("A PA Q", "K PA J", "CH J A", "Q Q A", "K A CH");
 		string[][] stops = GlobalFlags.instance.forceServerReelWindow.Select(r => r.reel.ToArray()).ToArray();
 		for(int spin = 2; spin <= 5; spin++)
 		{
@@ -89,7 +83,7 @@ public class FeatureTests
 	{
 		SlotMachine m = Play.Open("pirates");
 		// SH over reels 0 to 2 also wins 10x: the stack shows the total win, TotalWin doesn't again.
-		Force("SH SH SH", "SH SH SH", "SH SH SH", "K A A", "J K J");
+		Play.Force("SH SH SH", "SH SH SH", "SH SH SH", "K A A", "J K J");
 		bool done = false;
 		m.spinCompleteEvent += (s, c) => done = true;
 		GameBarWindow.instance.Spin();

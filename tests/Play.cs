@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -105,6 +106,13 @@ public static class Play
 		p_start();
 		Until(() => done, "the spin");
 		p_machine.spinCompleteEvent -= handler;
+	}
+
+	/// <summary>Asks the server for this window, reel by reel, top row first.</summary>
+	public static void Force(params string[] p_reels)
+	{
+		GlobalFlags.instance.useSpinForces = true;
+		GlobalFlags.instance.forceServerReelWindow = p_reels.Select(r => new GlobalFlags.Reel { reel = r.Split(' ').ToList() }).ToList();
 	}
 
 	public static void Spin(SlotMachine p_machine)

@@ -8,9 +8,8 @@ public class VisualsTests
 	public void SymbolsShowTheirStateAnimationsAndEffectsUntilDespawnedAndTheHighlightCirclesThem()
 	{
 		SlotMachine m = Play.Open("pirates");
-		GlobalFlags.instance.useSpinForces = true;
 		// Scatters on reels 0 and 2: reels 3 and 4 anticipate.
-		GlobalFlags.instance.forceServerReelWindow = new[] { "S A PA", "B Q K", "S PA A", "K A A", "J K J" }.Select(r => new GlobalFlags.Reel { reel = r.Split(' ').ToList() }).ToList();
+		Play.Force("S A PA", "B Q K", "S PA A", "K A A", "J K J");
 		SlotMachineReel reel = m.reels[3];
 		GameBarWindow.instance.Spin();
 		Play.Until(() => reel.anticipation != null, "the anticipation");

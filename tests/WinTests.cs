@@ -11,8 +11,7 @@ public class WinTests
 		SlotMachine m = Play.Open("pirates");
 		AccountData account = AccountManager.main.accountData;
 		GlobalFlags flags = GlobalFlags.instance;
-		flags.useSpinForces = true;
-		flags.forceServerReelWindow = new[] { "A PA Q", "K PA J", "CH J A", "Q Q A", "K A CH" }.Select(r => new GlobalFlags.Reel { reel = r.Split(' ').ToList() }).ToList();
+		Play.Force("A PA Q", "K PA J", "CH J A", "Q Q A", "K A CH");
 		WinBox.instance.outcomeValueText.text = "500";
 		Play.Spin(m);
 		Assert.Equal(string.Empty, WinBox.instance.outcomeValueText.text);
@@ -59,8 +58,7 @@ public class WinTests
 		AccountData account = AccountManager.main.accountData;
 		long before = account.balance;
 		// The middle row's J x3 pays 2x the bet: no tier.
-		GlobalFlags.instance.useSpinForces = true;
-		GlobalFlags.instance.forceServerReelWindow = new[] { "A J Q", "K J J", "CH J A", "Q Q A", "K A CH" }.Select(r => new GlobalFlags.Reel { reel = r.Split(' ').ToList() }).ToList();
+		Play.Force("A J Q", "K J J", "CH J A", "Q Q A", "K A CH");
 		Play.Spin(m);
 		long coins = m.instructionsManager.GetInstructionOfType<TotalWin>().data.coins;
 		Assert.Equal(m.transform.FindDeepBreadthFirst("J_3").GetComponent<TextFx.TextFxTextMeshPro>().text, Tools.FormatCurrency(coins));
