@@ -52,6 +52,14 @@ public static class Program
 			GameBarWindow.instance.Spin();
 			Run(() => done, "spin");
 			machine.spinCompleteEvent -= onComplete;
+			SpecialWinWindow special = SpecialWinWindow.instance;
+			if(special != null && special.isOpen)
+			{
+				// A special win covers the game bar: the player collects it as the button does.
+				Run(() => special.collectButton.activeSelf, "the collect button");
+				special.Close();
+				Run(() => !special.isOpen, "the special win's close");
+			}
 			Console.WriteLine("Spin " + (i + 1) + ": balance " + AccountManager.main.accountData.balance + ", reels " +
 				string.Join(" | ", machine.reels.Select(r => string.Join(" ", Enumerable.Range(0, r.numSymbols).Select(p => r.GetSymbolByGridIndex(p).symbolName)))));
 		}
