@@ -248,8 +248,9 @@ namespace GameServer
 			bool changed = Progress(p_account, 0, 1) | Progress(p_account, 1, result.coins) | Progress(p_account, 2, free ? 0 : bet);
 			if (changed)
 			{
-				result.instructions.Add(new JObject { { "type", "DailyMissions" }, { "dailyMissions", MissionsJson(p_account) } });
-				reply["dailyMissions"] = MissionsJson(p_account);
+				JObject missions = MissionsJson(p_account);
+				result.instructions.Add(new JObject { { "type", "DailyMissions" }, { "dailyMissions", missions } });
+				reply["dailyMissions"] = missions.DeepClone();
 			}
 			return reply;
 		}
