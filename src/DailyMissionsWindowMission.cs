@@ -32,6 +32,14 @@ public class DailyMissionsWindowMission : GenericProgressBar
 		Redraw();
 	}
 
+	private void OnDestroy()
+	{
+		if(dailyMissionData != null)
+		{
+			dailyMissionData.dataChangedEvent -= OnDailyMissionDataChange;
+		}
+	}
+
 	private void Redraw()
 	{
 		if(dailyMissionData != null)

@@ -95,18 +95,14 @@ public class FacebookManager {
 				return;
 			}
 			
-			// DISPLAY ERROR
+			// DISPLAY ERROR (LoginToFacebook raised the failed event)
 			if (!string.IsNullOrEmpty(p_loginResult.Error)) {
-				RaiseLoginFailedEvent();
-				
 				Dictionary<string, string> eventParams = new Dictionary<string, string>();
 				eventParams.Add("link", "StandardLoginToFacebook");
 				AppsFlyer.trackRichEvent( "facebook_connect_error", eventParams );
 			}
-			// CANCELLED
+			// CANCELLED (LoginToFacebook raised the canceled event)
 			else if (p_loginResult.Cancelled) {
-				RaiseLoginCanceledEvent();
-				
 				Dictionary<string, string> eventParams = new Dictionary<string, string>();
 				eventParams.Add("link", "StandardLoginToFacebook");
 				AppsFlyer.trackRichEvent( "facebook_connect_canceled", eventParams );

@@ -367,6 +367,11 @@ public class GameBarWindow : GenericWindow
 		AccountManager.main.accountData.dataChangedEvent += OnAccountDataChanged;
 	}
 
+	private void OnDestroy()
+	{
+		AccountManager.main.accountData.dataChangedEvent -= OnAccountDataChanged;
+	}
+
 	private void OnAccountDataChanged(AccountData p_data)
 	{
 		currentBetIndex = currentBetIndex;

@@ -280,6 +280,7 @@ public class PickemBonusGame : MonoBehaviour
 		if (lockGame) {
 			return;
 		}
+		p_pick.picked = true;
 		StartCoroutine(CoOnPicked(p_pick));
 	}
 
@@ -326,9 +327,8 @@ public class PickemBonusGame : MonoBehaviour
 			bool hold = true;
 			LeanTween.scale(pickResult.pickResultGameObject, Vector3.one*1.5f, 0.25f).setEase(LeanTweenType.easeOutSine).setOnComplete(() => {
 				LeanTween.scale(pickResult.pickResultGameObject, Vector3.one*1f, 0.25f).setEase(LeanTweenType.easeInOutSine).setOnComplete(() => {
-					// A target with every lock open never clears hold, so the coroutine would wait
-					// forever.
 					if(pickResult.target.nextLock == null) { // target already has all the locks opened
+						hold = false;
 						return;
 					}
 					AudioController.Play("BonusGameTargetKeyFly", transform);

@@ -51,9 +51,7 @@ public class PickemBonusGamePick : MonoBehaviour
 	/// Raises the mouse down event.
 	/// </summary>
 	void OnMouseDown() {
-		// Marked as picked even if the game is locked and ignores the click, and it is then
-		// skipped when the remaining tiles are greyed out.
-		picked = true;
+		// The game marks the tile picked once it takes the click.
 		RaisePickedEvent();
 	}
 	#endregion

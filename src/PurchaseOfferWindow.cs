@@ -110,23 +110,19 @@ public class PurchaseOfferWindow : GenericWindow
         // and what to try next.
         JObject jObject = (JObject)originalRequest.Tag;
 
-        // A null response (timeout or connection error) leaves the old banner and does not try the
-        // fallback.
-        if (response != null)
+        // A null response (timeout or connection error) tries the fallback as a failed one does.
+        if (response != null && response.IsSuccess)
         {
-            if (response.IsSuccess)
-            {
-                // The size given here is replaced by LoadImage with the decoded image's own size.
-                Texture2D texture = new Texture2D(0, 0);
-                texture.LoadImage(response.Data);
+            // The size given here is replaced by LoadImage with the decoded image's own size.
+            Texture2D texture = new Texture2D(0, 0);
+            texture.LoadImage(response.Data);
 
-                backgroundImage.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
+            backgroundImage.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
 
-                currentLanguageCode = (string)jObject["language"];
-            } else if (!((string)jObject["fallback"]).Equals((string)jObject["language"]))
-            {
-                RefreshLanguage((string)jObject["fallback"], (string)jObject["fallback"]);
-            }
+            currentLanguageCode = (string)jObject["language"];
+        } else if (!((string)jObject["fallback"]).Equals((string)jObject["language"]))
+        {
+            RefreshLanguage((string)jObject["fallback"], (string)jObject["fallback"]);
         }
     }
 

@@ -22,6 +22,11 @@ public class PurchaseSuccessWindow : GenericWindow
         IAPManager.purchaseEvent +=OnPurchaseEvent;
     }
 
+    private void OnDestroy()
+    {
+        IAPManager.purchaseEvent -= OnPurchaseEvent;
+    }
+
     private void OnPurchaseEvent(string p_productId, bool p_success, string p_failReason, GrantData p_grantData)
     {
         if (p_success)

@@ -82,6 +82,13 @@ public class SlotMachineAudioEngine : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		if(slotMachine != null)
+		{
+			slotMachine.spinEvent -= OnSpin;
+			slotMachine.instructionsManager.instructionsCompleteEvent -= OnInstructionsComplete;
+			slotMachine.reelPreStopEvent -= OnReelPreStopEvent;
+		}
+
 		// RemoveCategory can throw NullReferenceException during teardown; it is swallowed so
 		// destruction proceeds.
 		try

@@ -107,11 +107,11 @@ public class SlotMachineReel : MonoBehaviour {
 
     /// <summary>
     /// With the default numExtraRender of 2 and numSymbols of 3, displayReel holds 7 entries and
-    /// index 2 is the bottom visible row.
+    /// index 3 is the middle visible row.
     /// </summary>
     public SlotMachineSymbol centerSymbol {
         get {
-            return displayReel[numExtraRender];
+            return displayReel[numExtraRender + numSymbols / 2];
         }
     }
 

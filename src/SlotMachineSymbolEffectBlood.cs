@@ -2,6 +2,7 @@ using UnityEngine;
 
 public class SlotMachineSymbolEffectBlood : SlotMachineSymbolEffect {
     _2dxFX_Blood blood;
+    int tweenId;
 
     public float minValue;
     public float maxValue = 1;
@@ -22,17 +23,18 @@ public class SlotMachineSymbolEffectBlood : SlotMachineSymbolEffect {
         // Cancels every tween on this object, not only this effect's, before starting the
         // ping-pong loop between minValue and maxValue.
         LeanTween.cancel(gameObject);
-        LeanTween
+        tweenId = LeanTween
             .value(gameObject, minValue, maxValue, time)
             .setEase(easeType)
             .setLoopType(loopType)
             .setOnUpdate((p_value) => {
                 blood.TurnToLiquid = p_value;
                 blood.Heat = p_value;
-            });
+            }).id;
     }
 
     public void OnDestroy() {
+        LeanTween.cancel(tweenId);
         // Takes out the shader component with the effect, including one that existed before the
         // effect was added.
         DestroyImmediate(blood);

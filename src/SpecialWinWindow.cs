@@ -127,7 +127,10 @@ public class SpecialWinWindow : GenericWindow
     /// </summary>
     public void OnClosing(GenericWindow p_window)
     {
-        StopCoroutine(coRoutine);
+        if (coRoutine != null)
+        {
+            StopCoroutine(coRoutine);
+        }
         coRoutine = null;
 
         EffectsManager.instance.Clear();

@@ -40,6 +40,11 @@ public class StoreWindow : GenericWindow
         storeItemPrefab.SetActive(false);
     }
 
+    private void OnDestroy()
+    {
+        IAPManager.purchaseEvent -= OnPurchase;
+    }
+
     private void OnPurchase(string p_productId, bool p_success, string p_reason, GrantData p_grantData)
     {
         hadPurchase = true;

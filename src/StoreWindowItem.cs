@@ -44,8 +44,8 @@ public class StoreWindowItem : MonoBehaviour
             // Set first so the colors are applied before the texts are filled.
             type = _storeProductsData.promotionTag;
             totalValueText.text = Tools.FormatCurrency(_storeProductsData.totalValue, false, false);
-            // baseValue / 100 is integer division when baseValue is integral, so 1999 shows as 19.
-            priceText.text = _storeProductsData.currencySymbol + Tools.FormatCurrency((_storeProductsData.baseValue / 100), false, false);
+            // baseValue is in cents: 25000 shows as 250 and 1999 as 19.99.
+            priceText.text = _storeProductsData.currencySymbol + (_storeProductsData.baseValue % 100 == 0 ? Tools.FormatCurrency((_storeProductsData.baseValue / 100), false, false) : (_storeProductsData.baseValue / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
             baseCoinsText.text = Tools.FormatCurrency(_storeProductsData.baseValue, false, false);
             // Bonus as a rounded percent over base: total 1500, base 1000 gives 50%. A base of 0
             // throws in decimal division.

@@ -56,7 +56,8 @@ public class BonusGameTests
 	[Fact]
 	public void APickOfALetterOpensItsTargetAndMultipliersCompound()
 	{
-		PickemBonusGame game = Start(Play.Open("pirates"));
+		SlotMachine m = Play.Open("pirates");
+		PickemBonusGame game = Start(m);
 		FieldInfo multiplier = typeof(PickemBonusGame).GetField("multiplier", BindingFlags.NonPublic | BindingFlags.Instance);
 		PickemBonusGamePick tile = game.picks[3];
 
@@ -72,5 +73,16 @@ public class BonusGameTests
 		Assert.Equal("Target1Pick(Clone)", result.pickResultGameObject.name);
 		Assert.Same(game.targets[0], game.Pick(new PickemBonusGame.GameData.Pick { k = "a" }, tile).target);
 		Assert.Equal(6L, multiplier.GetValue(game));
+
+		// A pick for a target whose locks are all open already lets the round go on.
+		JObject data = m.instructionsManager.GetInstructionOfType<BonusGame>().data.data;
+		PickemBonusGameTarget opened = game.targets[(string)data["picks"][0]["k"] == "a" ? 0 : 1];
+		opened.progress = opened.targetLocks.Count;
+		EngineHost.RunFrames(15);
+		GameBonusGameStartWindow.instance.OnStartButton();
+		Input.PressMouse(game.picks[0].transform.position);
+		EngineHost.RunFrames(90);
+		Input.PressMouse(game.picks[1].transform.position);
+		Play.Until(() => !game.picks[1].gameObject.activeSelf, "the next pick");
 	}
 }

@@ -13,18 +13,24 @@ public class FacebookTests
 		FacebookConnectErrorWindow error = Object.FindObjectOfType<FacebookConnectErrorWindow>();
 		FacebookConnectSuccessWindow success = Object.FindObjectOfType<FacebookConnectSuccessWindow>();
 		Assert.True(error.isOpen);
-		int openings = 0, loggedIn = 0, failed = 0;
+		int openings = 0, loggedIn = 0, failed = 0, canceled = 0;
 		success.openingEvent += w => openings++;
 		FacebookManager.loggedInEvent += () => loggedIn++;
 		FacebookManager.loginFailedEvent += () => failed++;
+		FacebookManager.loginCanceledEvent += () => canceled++;
 		GameServer.Account account = Play.server.accounts.Last();
 		long balance = account.balance;
+
+		FacebookManager.StandardLoginToFacebook();
+		Assert.Equal(1, canceled);
 
 		FB.SetLoginAnswer(null, null, null, "no network");
 		error.ConnectToFacebook();
 		Assert.Equal(1, failed);
 		Assert.False(error.isOpen);
 		Assert.Equal("facebook_connect_error", AppsFlyer.trackedEvents.Last().Key);
+		FacebookManager.StandardLoginToFacebook();
+		Assert.Equal(2, failed);
 
 		FB.SetLoginAnswer("fb42", "Ann", "token42");
 		error.ConnectToFacebook();

@@ -111,6 +111,7 @@ public class MachineTests
 		for(int r = 0; r < stops.Length; r++)
 		{
 			SlotReelData strip = machine.gameData.reels["BG"][r];
+			Assert.Same(machine.reels[r].GetSymbolByGridIndex(1), machine.reels[r].centerSymbol);
 			for(int pos = -1; pos <= 2; pos++)
 			{
 				int index = (stops[r] + pos + strip.Count) % strip.Count;

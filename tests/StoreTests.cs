@@ -44,6 +44,9 @@ public class StoreTests
 		Play.Until(() => success.isOpen, "the purchase success window");
 		Assert.Equal("30,000", success.coinsText.text);
 		Assert.False(StoreWindow.instance.isOpen);
+
+		items[0].storeProductsData = new StoreData.IAPProduct { totalValue = 2000, baseValue = 1999, currencySymbol = "$" };
+		Assert.Equal("$19.99", items[0].priceText.text);
 	}
 
 	[Fact]
@@ -75,5 +78,15 @@ public class StoreTests
 		Object.FindObjectOfType<PurchaseSuccessWindow>().OnClaim(new GameObject("ClaimButton").AddComponent<Button>());
 		Play.Until(() => !AccountManager.main.accountData.lockDataChangedEvent, "the claim");
 		Assert.Equal("250,000", TopBarWindow.instance.balanceText.text);
+
+		// A purchase after the store and the success window are gone leaves the loaders and windows alone.
+		Object.DestroyImmediate(StoreWindow.instance.gameObject);
+		Object.DestroyImmediate(Object.FindObjectOfType<PurchaseSuccessWindow>().gameObject);
+		LoaderManager.instance.AddLoader();
+		UnityPurchasing.PayNextPurchase();
+		IAPManager.BuyProduct(items[0].storeProductsData, "OFFER", "offer");
+		Play.Until(() => purchases.Count == 3, "the purchase without the store");
+		Assert.Equal(1, LoaderManager.instance.loadersCount);
+		Assert.False(WindowsManager.instance.stateMachine.HasState("PurchaseSuccessWindow"));
 	}
 }

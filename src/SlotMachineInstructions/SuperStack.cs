@@ -102,9 +102,9 @@ namespace SlotMachineInstructions {
 			}         
 
 			if (data.stacks.Length > 0) {
-                // Each stack takes 0.5 + 2.5 + 0.5 = 3.5 s, so two stacks wait 7.25 s; the stacks
-                // play at the same time, so only the first 3.5 s carry their animation.
-                yield return new WaitForSeconds((stackTweenTime * 2 + stackShowDelayTime) * activeStacks.Count + 0.25f);
+                // Each stack takes 0.5 + 2.5 + 0.5 = 3.5 s and the stacks play at the same time, so
+                // any number of stacks waits 3.75 s.
+                yield return new WaitForSeconds(stackTweenTime * 2 + stackShowDelayTime + 0.25f);
             }
 
 			ClearInstruction();
